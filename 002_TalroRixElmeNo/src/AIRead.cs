@@ -20,7 +20,7 @@ namespace TalroRix.ElmeNo
 	{
 		private int				m_Channel = 0;
 		private MccDaq.Range	m_Range = MccDaq.Range.Bip5Volts;
-		DataFormat				m_DataFormat = DataFormat.Voltages;
+		DataFormat				m_DataFormat = DataFormat.EngineeringUnits;
 		object					m_Value  = 0;
 
 		public event System.EventHandler DataReady;
@@ -116,7 +116,7 @@ namespace TalroRix.ElmeNo
 				m_errorInfo = m_board.AIn( m_Channel, m_Range, out value );
 				if ( m_errorInfo.Value == ErrorInfo.ErrorCode.NoErrors )
 				{
-					if ( m_DataFormat == DataFormat.Voltages )
+					if ( m_DataFormat == DataFormat.EngineeringUnits )
 					{
 						// The conversion uses the same range as the read. A count scaled with a
 						// different range would give a wrong voltage.

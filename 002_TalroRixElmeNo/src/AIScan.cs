@@ -70,7 +70,7 @@ namespace TalroRix.ElmeNo
 		private int							m_nTotalCount;
 		private int							m_nTotalCaptureCount;
 		private Array						m_pSA;
-		private DataFormat					m_DataFormat = DataFormat.Voltages;
+		private DataFormat					m_DataFormat = DataFormat.EngineeringUnits;
 
 		//-----------------------
 		// Protected Run block data
@@ -314,7 +314,7 @@ namespace TalroRix.ElmeNo
 
 			set
 			{
-				if ( m_DataFormat == DataFormat.Raw || m_DataFormat == DataFormat.Voltages )
+				if ( m_DataFormat == DataFormat.Counts || m_DataFormat == DataFormat.EngineeringUnits )
 				{
 					try
 					{
@@ -355,7 +355,7 @@ namespace TalroRix.ElmeNo
 
 			set
 			{
-				if ( m_DataFormat == DataFormat.Raw || m_DataFormat == DataFormat.Voltages )
+				if ( m_DataFormat == DataFormat.Counts || m_DataFormat == DataFormat.EngineeringUnits )
 				{
 					try
 					{
@@ -532,11 +532,11 @@ namespace TalroRix.ElmeNo
 		private void UpdateOptions()
 		{
 			m_nOptions = ScanOptions.Default;
-			// SingleScan runs in the background, and ContinuousScan adds Continuous as well. Any
+			// Background runs in the background, and BackgroundContinuous adds Continuous as well. Any
 			// other ScanMode leaves the scan in the foreground unless IOMode adds Background.
-			m_nOptions |= ((scanMode == ScanMode.SingleScan) ?
+			m_nOptions |= ((scanMode == ScanMode.Background) ?
 								ScanOptions.Background : ScanOptions.Default);
-			m_nOptions |= ((this.scanMode == ScanMode.ContinuousScan) ? (ScanOptions.Background | ScanOptions.Continuous) :  ScanOptions.Default);
+			m_nOptions |= ((this.scanMode == ScanMode.BackgroundContinuous) ? (ScanOptions.Background | ScanOptions.Continuous) :  ScanOptions.Default);
 			m_nOptions |= ((m_clockSettings.BurstMode == OptionState.Enabled) ? ScanOptions.BurstMode : ScanOptions.Default );
 			m_nOptions |= ((m_clockSettings.ClockSource == ClockSource.External) ? ScanOptions.ExtClock : ScanOptions.Default );
 			m_nOptions |= ((m_trigger.Enabled) ? ScanOptions.ExtTrigger : ScanOptions.Default );
@@ -670,7 +670,7 @@ namespace TalroRix.ElmeNo
 								m_nRunBoard.ACalibrateData(m_nRunTotalCaptureCount, m_nRunRange, ref captureValues[0]);
 							}
 							// do voltage conversion if requested by the user
-								if(m_DataFormat != DataFormat.Raw )
+								if(m_DataFormat != DataFormat.Counts )
 								{
 									DestType = typeof(System.Single);
 									FormatData( captureValues, out floatArray );
@@ -799,7 +799,7 @@ namespace TalroRix.ElmeNo
 			Type DestType = typeof(Int32);
 
 			// do voltage conversion if requested by the user
-				if(m_DataFormat != DataFormat.Raw )
+				if(m_DataFormat != DataFormat.Counts )
 				{
   					DestType = typeof(System.Single);
 					FormatData( captureValues, out floatArray );
@@ -905,7 +905,7 @@ namespace TalroRix.ElmeNo
 			m_nScanCount = 0;
 			m_trigger = new Trigger();
 
-			ScanMode = ScanMode.SingleScan;
+			ScanMode = ScanMode.Background;
 			m_pSA = null;
 			m_varValue = null;
 		}
@@ -986,14 +986,14 @@ namespace TalroRix.ElmeNo
 
 			short[] gain = new short[1];
 
-			if( m_DataFormat == DataFormat.Raw )
+			if( m_DataFormat == DataFormat.Counts )
 			{
 				return; // do nothing
 			}
 
 			fArray = new float[inputArray.GetLength(0)];
 
-			if( m_DataFormat == DataFormat.Voltages )
+			if( m_DataFormat == DataFormat.EngineeringUnits )
 			{
 				// The board's configured range is used when it is a defined Range value. Otherwise
 				// the run range is used, and that one gain applies to every sample.

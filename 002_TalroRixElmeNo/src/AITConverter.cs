@@ -153,7 +153,7 @@ namespace TalroRix.ElmeNo
 
             // Each branch builds the array with its own descriptor type, so all labels agree for
             // one format.
-            if (AIT.DataFormat == DataFormat.Volts)
+            if (AIT.DataFormat == DataFormat.EngineeringUnits)
             {
                 ADPDArray = new AITPDVolts[PDC.Count];
                 for (int i = 0; i < PDC.Count; i++)

@@ -24,7 +24,7 @@ namespace TalroRix.ElmeNo
 		/// to 3.
 		/// </summary>
 		private decimal m_TriggerValue = new decimal(2.5);
-        private DataFormat m_DataFormat = DataFormat.Volts;
+        private DataFormat m_DataFormat = DataFormat.EngineeringUnits;
 		private object m_Value = 0;
 
 		/// <summary>
@@ -185,7 +185,7 @@ namespace TalroRix.ElmeNo
 
                 try
                 {
-                    if (m_DataFormat == DataFormat.Volts)
+                    if (m_DataFormat == DataFormat.EngineeringUnits)
                     {
                         trigCount = (ushort)GetTrigCounts(m_Range, (float)m_TriggerValue);
                     }
@@ -208,7 +208,7 @@ namespace TalroRix.ElmeNo
 
                 if (m_errorInfo.Value == MccDaq.ErrorInfo.ErrorCode.NoErrors)
                 {
-                    if (m_DataFormat == DataFormat.Volts)
+                    if (m_DataFormat == DataFormat.EngineeringUnits)
                     {
                         m_errorInfo = DaqBoard.ToEngUnits(m_Range, DataValue, out EngUnits);
                         m_Value = EngUnits;

@@ -8,6 +8,15 @@ using System.Windows.Forms;
 namespace TalroRix.ElmeNo
 {
     /// <summary>
+    /// Where the scan's A/D clock comes from: the board's own pacer or the Ext Pacer pin.
+    /// </summary>
+    public enum ClockSource
+    {
+        Internal = 0,
+        External = 1,
+    }
+
+    /// <summary>
     /// Clock settings for a scan. Defaults are the internal clock at 1000 scans per second per
     /// channel, with burst mode off.
     /// </summary>

@@ -10,6 +10,15 @@ using System.Security.Permissions;
 namespace TalroRix.ElmeNo
 {
     /// <summary>
+    /// How DataFormatX presents the A/D data: raw counts, or counts through its Scaling.
+    /// </summary>
+    public enum Format
+    {
+        Counts = 0,
+        UseScaling = 1,
+    }
+
+    /// <summary>
     /// Data format with optional linear scaling. Defaults are raw counts, multiplier 1, offset 0
     /// and units "Counts".
     /// </summary>
