@@ -97,6 +97,9 @@ namespace MccDaq
                 due = Total;
                 Running = false;
             }
+            // Polls between samples find nothing new: the inputs are read only when samples are due.
+            if (due <= Written)
+                return;
             double[] volts = SimulatedBoard.InputVolts();
             lock (SimulatedBoard.Buffers)
             {
