@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Linq;
+using System.Reflection;
 using MccDaq;
 using TalroRix.ElmeNo;
 using Xunit;
@@ -16,6 +17,19 @@ namespace TalroRixBlocks.Tests
         {
             return TypeDescriptor.GetConverter(block).GetProperties(null, block, new Attribute[] { BrowsableAttribute.Yes })
                 .Cast<PropertyDescriptor>().Select(property => property.DisplayName).ToArray();
+        }
+
+        static string[] Names(PropertyDescriptorCollection properties)
+        {
+            return properties.Cast<PropertyDescriptor>().Select(property => property.Name).OrderBy(name => name).ToArray();
+        }
+
+        /// <summary>The designer's code for a value: a call to a public constructor, run again.</summary>
+        static object SavedAndLoaded(TypeConverter converter, object value)
+        {
+            InstanceDescriptor descriptor = (InstanceDescriptor)converter.ConvertTo(value, typeof(InstanceDescriptor));
+            Assert.True(((ConstructorInfo)descriptor.MemberInfo).IsPublic);
+            return descriptor.Invoke();
         }
 
         [Fact]
@@ -69,6 +83,16 @@ namespace TalroRixBlocks.Tests
                 { { "Format", Format.UseScaling }, { "Scaling", scaling }, { "Units", "Volts" } });
             Assert.Equal("Enabled", scalingConverter.ConvertToString(format.Scaling));
             Assert.Equal("", formatConverter.ConvertToString(format));
+
+            // The grid expands both, and the designer saves both as code.
+            Assert.Equal(new[] { "Multiplier", "Offset" }, Names(scalingConverter.GetProperties(scaling)));
+            Assert.Equal(new[] { "Format", "Scaling", "Units" }, Names(formatConverter.GetProperties(format)));
+            Scaling savedScaling = (Scaling)SavedAndLoaded(scalingConverter, scaling);
+            Assert.Equal(new[] { 0.5, -10.0 }, new[] { savedScaling.Multiplier, savedScaling.Offset });
+            DataFormatX saved = (DataFormatX)SavedAndLoaded(formatConverter, format);
+            Assert.Equal(Format.UseScaling, saved.Format);
+            Assert.Equal("Volts", saved.Units);
+            Assert.Equal("Enabled", scalingConverter.ConvertToString(saved.Scaling));
             format.Format = Format.Counts;
             Assert.Equal("Disabled", scalingConverter.ConvertToString(scaling));
         }

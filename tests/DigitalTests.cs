@@ -60,6 +60,22 @@ namespace TalroRixBlocks.Tests
         }
 
         [Fact]
+        public void BitsOnTheSecondDeviceKeepItsOtherOutputs()
+        {
+            new DOWriteByte { Port = DigitalPortType.SecondPortA, Value = 0 }.Run();
+            new DIReadByte { Port = DigitalPortType.SecondPortA }.Run();
+            new DOWriteByte { Port = DigitalPortType.SecondPortB, Value = 0x5A }.Run();
+            // Each sets SecondPortA's direction, which clears port B's outputs, and writes them back.
+            new DOWriteBit { BitNumber = 24, BitValue = 1 }.Run();
+            DIReadBit readBit = new DIReadBit { BitNumber = 24 };
+            readBit.Run();
+            Assert.Equal(1, readBit.BitValue);
+            DIReadByte read = new DIReadByte { Port = DigitalPortType.SecondPortB };
+            read.Run();
+            Assert.Equal(0x5A, (ushort)read.Value);
+        }
+
+        [Fact]
         public void TheAuxPortTakesBitsAndBytes()
         {
             new DOWriteByte { Port = DigitalPortType.AuxPort, Value = 0 }.Run();
@@ -94,7 +110,7 @@ namespace TalroRixBlocks.Tests
         [Fact]
         public void ABitThePortsLackIsReported()
         {
-            Assert.Throws<TalroRixException>(() => new DOWriteBit { BitNumber = 24, BitValue = 1 }.Run());
+            Assert.Throws<TalroRixException>(() => new DOWriteBit { BitNumber = 48, BitValue = 1 }.Run());
             Assert.Throws<TalroRixException>(() => new DIReadBit { Port = PrimaryDigitalPortType.AuxPort, BitNumber = 8 }.Run());
             Assert.Throws<TalroRixException>(() => new DOWriteBit { BitValue = "high" }.Run());
         }

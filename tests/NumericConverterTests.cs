@@ -139,6 +139,10 @@ namespace TalroRixBlocks.Tests
             Assert.Equal("Invalid value in input array.", Error(block));
             block.DecimalValue = new int[1, 1, 1];
             Assert.Equal("Invalid array dimension.", Error(block));
+            block.ValueSize = ValueSize.Word;
+            block.DecimalValue = 300;
+            block.ValueSize = ValueSize.Byte;
+            Assert.Equal("Invalid value.", Error(block));
             block.DecimalValue = "-128";
             block.Run();
             Assert.Equal("80", block.HexValue);

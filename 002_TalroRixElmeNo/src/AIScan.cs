@@ -726,7 +726,12 @@ namespace TalroRix.ElmeNo
 							}
 						}
 					}
+					// A scan that did not start leaves its buffer to be freed here.
+					else
+						MccService.WinBufFree(MemHandle);
 				}
+				else
+					MccService.WinBufFree(MemHandle);
 
 				// The restore happens on every path that reaches this line, whether or not the
 				// scan succeeded.
@@ -765,7 +770,7 @@ namespace TalroRix.ElmeNo
 				j = 0;
 				k = i;
 				// copy the data to the end of the buffer
-				m_errorInfo = MccService.WinBufToArray ( memHandle, out captureValues[startIndex],
+				m_errorInfo = MccService.WinBufToArray ( memHandle, out captureValues[0],
 					startIndex, (m_nRunTotalCount - startIndex ) );
 				// then copy back to index 0
 				j += (m_nRunTotalCount - startIndex);

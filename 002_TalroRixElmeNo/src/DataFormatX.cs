@@ -36,7 +36,7 @@ namespace TalroRix.ElmeNo
             units = "Counts";
         }
 
-        internal DataFormatX(Format dataFormat, Scaling scaling, string units)
+        public DataFormatX(Format dataFormat, Scaling scaling, string units)
         {
             this.dataFormatX = dataFormat;
             this.scaling = scaling;
@@ -50,7 +50,7 @@ namespace TalroRix.ElmeNo
         Category("Settings"),
         Description("A/D Data format")
         ]
-        internal Format Format
+        public Format Format
         {
             get
             {
@@ -69,7 +69,7 @@ namespace TalroRix.ElmeNo
         Category("Settings"),
         Description("Scaling to apply on the A/D values")
         ]
-        internal Scaling Scaling
+        public Scaling Scaling
         {
             get
             {
@@ -87,7 +87,7 @@ namespace TalroRix.ElmeNo
         Category("Settings"),
         Description("Volts,Amps,etc..")
         ]
-        internal string Units
+        public string Units
         {
             get
             {

@@ -14,7 +14,7 @@ namespace TalroRix.ElmeNo
     /// value of 4 gives 3.
     /// </summary>
     [TypeConverter(typeof(ScalingConverter))]
-    internal class Scaling
+    public class Scaling
     {
         private double multiplier;
         private double offset;
@@ -33,7 +33,7 @@ namespace TalroRix.ElmeNo
         /// <summary>
         /// Enabled stays false. The owning DataFormatX sets it from its format.
         /// </summary>
-        internal Scaling(double multiplier, double offset)
+        public Scaling(double multiplier, double offset)
         {
             this.multiplier = multiplier;
             this.offset = offset;
@@ -43,7 +43,7 @@ namespace TalroRix.ElmeNo
         Category("Settings"),
         Description("Scaling multiplier for the analog input data")
         ]
-        internal double Multiplier
+        public double Multiplier
         {
             get
             {
@@ -59,7 +59,7 @@ namespace TalroRix.ElmeNo
         Category("Settings"),
         Description("Scaling offset for the analog input data")
         ]
-        internal double Offset
+        public double Offset
         {
             get
             {

@@ -100,7 +100,7 @@ namespace TalroRix.ElmeNo
                     dpt = dpt + (device * 4);
                     // Ports are grouped four enum values per device, which gives a 1-based device
                     // number used to find sibling ports on the same device.
-                    devPort = ((int)m_PortType - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
+                    devPort = ((int)dpt - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
 
                     m_board.BoardConfig.GetDiNumDevs(out digitalDevs);
                     for (int i = 0; i < digitalDevs; ++i)

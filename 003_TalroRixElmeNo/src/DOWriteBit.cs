@@ -91,7 +91,7 @@ namespace TalroRix.ElmeNo
 
                     // Each device advances the port type by four enum values.
                     dpt = dpt + (device * 4);
-                    devPort = ((int)m_PortType - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
+                    devPort = ((int)dpt - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
 
                     m_board.BoardConfig.GetDiNumDevs(out digitalDevs);
 

@@ -241,6 +241,8 @@ namespace TalroRix.NumericConverter
 				// The array branch relies on the setter having filled m_internalArray with the
 				// same shape. Any rank other than 1 was rejected there, so the else branch can
 				// only be rank 2.
+				try
+				{
 				if (DecimalValue.GetType().IsArray)
 				{
 					Array valueArray = DecimalValue as Array;
@@ -272,6 +274,13 @@ namespace TalroRix.NumericConverter
 				else
 				{
 					m_hexValue = HexVal(m_internalValue, format);
+				}
+				}
+				catch (OverflowException)
+				{
+					// A value set under a larger ValueSize that the size set since can't hold.
+					ReportError(new TalroRixException("Invalid value.", ControlName, "DecimalValue"));
+					m_status = "Invalid value.";
 				}
 			}
 			else
@@ -352,9 +361,8 @@ namespace TalroRix.NumericConverter
 				switch (m_valueSize)
 				{
 					case ValueSize.Byte:
-						// A value accepted under a larger size can overflow here if ValueSize was
-						// narrowed after the input was set. That exception is not caught in
-						// RunBlock.
+						// A value accepted under a larger size overflows here if ValueSize was
+						// narrowed after the input was set; RunBlock reports it.
 						result = Convert.ToSByte(temp).ToString(format);
 						break;
 

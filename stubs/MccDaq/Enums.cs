@@ -37,9 +37,13 @@ namespace MccDaq
     public enum ErrorHandling { DontStop }
 
     /// <summary>
-    /// The aux port lies below the 24-bit device's ports, which take four consecutive values.
+    /// The aux port lies below the 24-bit devices' ports, which take four consecutive values each.
     /// </summary>
-    public enum DigitalPortType { AuxPort = 1, FirstPortA = 10, FirstPortB = 11, FirstPortCL = 12, FirstPortCH = 13 }
+    public enum DigitalPortType
+    {
+        AuxPort = 1, FirstPortA = 10, FirstPortB = 11, FirstPortCL = 12, FirstPortCH = 13,
+        SecondPortA = 14, SecondPortB = 15, SecondPortCL = 16, SecondPortCH = 17
+    }
 
     public enum PrimaryDigitalPortType { AuxPort = 1, FirstPortA = 10, FirstPortB = 11, FirstPortCL = 12, FirstPortCH = 13 }
 

@@ -177,7 +177,7 @@ namespace MccDaq
         }
 
         /// <summary>
-        /// A bit number counts on from the port given across the 24-bit device's ports; the aux
+        /// A bit number counts on from the port given across the 24-bit devices' ports; the aux
         /// port holds its own bits only.
         /// </summary>
         private Code FindBit(PrimaryDigitalPortType portType, ref int bitNum, out DioDevice dev)
@@ -194,12 +194,17 @@ namespace MccDaq
             return bitNum < 0 || bitNum >= dev.Bits ? Code.BadBitNumber : Code.NoErrors;
         }
 
+        /// <summary>Setting a port's direction clears the outputs of the other ports on its 24-bit device.</summary>
         public ErrorInfo DConfigPort(DigitalPortType portType, DigitalPortDirection direction)
         {
             DioDevice dev;
             Code code = FindPort((int)portType, out dev);
-            if (code == Code.NoErrors)
-                dev.OutMask = direction == DigitalPortDirection.DigitalOut ? dev.Full : 0;
+            if (code != Code.NoErrors)
+                return Result(code);
+            dev.OutMask = direction == DigitalPortDirection.DigitalOut ? dev.Full : 0;
+            foreach (DioDevice other in sim.Dio)
+                if (other != dev && other.Device >= 0 && other.Device == dev.Device && other.OutMask != 0)
+                    other.Value = 0;
             return Result(code);
         }
 
@@ -283,7 +288,7 @@ namespace MccDaq
         }
     }
 
-    /// <summary>The digital devices by number: 0 the aux port, then ports A, B, CL and CH.</summary>
+    /// <summary>The digital devices by number: 0 the aux port, then each 24-bit device's A, B, CL and CH.</summary>
     public class DioConfig
     {
         private readonly SimulatedBoard sim;
@@ -314,12 +319,15 @@ namespace MccDaq
             return Get(devNum, out configVal, d => d.Config);
         }
 
-        /// <summary>Either half of port C gives the whole port C byte, CL its low nibble.</summary>
+        /// <summary>Either half of a port C gives the whole port C byte, CL its low nibble.</summary>
         public ErrorInfo GetCurVal(int devNum, out int curVal)
         {
-            return Get(devNum, out curVal, d => d.Type == DigitalPortType.FirstPortCL || d.Type == DigitalPortType.FirstPortCH
-                ? sim.Dio[sim.IndexOf((int)DigitalPortType.FirstPortCL)].Value | sim.Dio[sim.IndexOf((int)DigitalPortType.FirstPortCH)].Value << 4
-                : d.Value);
+            return Get(devNum, out curVal, d =>
+            {
+                int portCL = (int)DigitalPortType.FirstPortCL + 4 * d.Device;
+                return (int)d.Type == portCL || (int)d.Type == portCL + 1
+                    ? sim.Dio[sim.IndexOf(portCL)].Value | sim.Dio[sim.IndexOf(portCL + 1)].Value << 4 : d.Value;
+            });
         }
 
         public ErrorInfo GetDInMask(int devNum, out int mask)

@@ -28,12 +28,14 @@ namespace MccDaq
 
         internal AnalogScan Scan;
 
-        /// <summary>The aux port (bit-configurable), then the 24-bit device's ports A, B, CL, CH.</summary>
+        /// <summary>The aux port (bit-configurable), then each 24-bit device's ports A, B, CL, CH.</summary>
         internal readonly DioDevice[] Dio =
         {
             new DioDevice(DigitalPortType.AuxPort, 8), new DioDevice(DigitalPortType.FirstPortA, 8),
             new DioDevice(DigitalPortType.FirstPortB, 8), new DioDevice(DigitalPortType.FirstPortCL, 4),
-            new DioDevice(DigitalPortType.FirstPortCH, 4)
+            new DioDevice(DigitalPortType.FirstPortCH, 4), new DioDevice(DigitalPortType.SecondPortA, 8),
+            new DioDevice(DigitalPortType.SecondPortB, 8), new DioDevice(DigitalPortType.SecondPortCL, 4),
+            new DioDevice(DigitalPortType.SecondPortCH, 4)
         };
 
         internal int IndexOf(int portType)
@@ -123,6 +125,12 @@ namespace MccDaq
         {
             Type = type;
             Bits = bits;
+        }
+
+        /// <summary>The 24-bit device the port is on, from 0; -1 for the aux port.</summary>
+        internal int Device
+        {
+            get { return Type == DigitalPortType.AuxPort ? -1 : ((int)Type - (int)DigitalPortType.FirstPortA) / 4; }
         }
 
         internal int Full
