@@ -19,11 +19,6 @@ namespace TalroRixBlocks.Tests
                 .Cast<PropertyDescriptor>().Select(property => property.DisplayName).ToArray();
         }
 
-        static string[] Names(PropertyDescriptorCollection properties)
-        {
-            return properties.Cast<PropertyDescriptor>().Select(property => property.Name).OrderBy(name => name).ToArray();
-        }
-
         /// <summary>The designer's code for a value: a call to a public constructor, run again.</summary>
         static object SavedAndLoaded(TypeConverter converter, object value)
         {
@@ -85,8 +80,8 @@ namespace TalroRixBlocks.Tests
             Assert.Equal("", formatConverter.ConvertToString(format));
 
             // The grid expands both, and the designer saves both as code.
-            Assert.Equal(new[] { "Multiplier", "Offset" }, Names(scalingConverter.GetProperties(scaling)));
-            Assert.Equal(new[] { "Format", "Scaling", "Units" }, Names(formatConverter.GetProperties(format)));
+            Assert.Equal(new[] { "Multiplier", "Offset" }, Grid(scaling));
+            Assert.Equal(new[] { "Format", "Scaling", "Units" }, Grid(format));
             Scaling savedScaling = (Scaling)SavedAndLoaded(scalingConverter, scaling);
             Assert.Equal(new[] { 0.5, -10.0 }, new[] { savedScaling.Multiplier, savedScaling.Offset });
             DataFormatX saved = (DataFormatX)SavedAndLoaded(formatConverter, format);
