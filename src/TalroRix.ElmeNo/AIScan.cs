@@ -30,13 +30,13 @@ namespace TalroRix.ElmeNo
 			/// The mutex is static, so one instance is shared by every scan thread of every AIScan.
 			/// It is created only when the first thread object is built.
 			/// </summary>
-			private static System.Threading.Mutex m;
+			private static System.Threading.Mutex mutex;
 			public event AnalogInScanThreadEventHandler eAnalogInScanThread;
 			public AnalogInScanThread(AIScan analogInScan)
 			{
 				this.analogInScan = analogInScan;
-				if (m == null)
-					m = new System.Threading.Mutex();
+				if (mutex == null)
+					mutex = new System.Threading.Mutex();
 			}
 
 			protected virtual void OnAnalogInScanThread(AIScan analogInScan)
@@ -565,7 +565,7 @@ namespace TalroRix.ElmeNo
 		protected override void RunDaqBlock()
 		{
 			MccDaq.Range R;
-			int nSavedHandle;
+			int nSavedCount;
 			int MemHandle;
 			ushort[] captureValues;
 			float[] floatArray;
@@ -578,7 +578,7 @@ namespace TalroRix.ElmeNo
 				m_bBreak = false;
 				m_bPostConvertData = false;
 				//save this count for later
-				nSavedHandle		= m_nCount;
+				nSavedCount		= m_nCount;
 				UpdateOptions();
 				UpdateChannelCount();
 
@@ -705,24 +705,24 @@ namespace TalroRix.ElmeNo
 								// A capture thread that is still alive is reused and not started
 								// again. It picks up the new MemHandle through the shared thread
 								// object.
-								if (BackgroundThread == null || !BackgroundThread.IsAlive)
-								{
-									BackgroundThread = new Thread(new ThreadStart(analogInScanThread.CaptureContinuousData));
-									BackgroundThread.Priority = System.Threading.ThreadPriority.Normal;
-								}
-								if(BackgroundThread.IsAlive == false)
-									BackgroundThread.Start();
-							}
-							else
-							{
-								this.analogInScanThread.MemHandle = MemHandle;
 								if (BackgroundContinuousThread == null || !BackgroundContinuousThread.IsAlive)
 								{
-									BackgroundContinuousThread = new Thread(new ThreadStart(analogInScanThread.CaptureBackgroundData));
+									BackgroundContinuousThread = new Thread(new ThreadStart(analogInScanThread.CaptureContinuousData));
 									BackgroundContinuousThread.Priority = System.Threading.ThreadPriority.Normal;
 								}
 								if(BackgroundContinuousThread.IsAlive == false)
 									BackgroundContinuousThread.Start();
+							}
+							else
+							{
+								this.analogInScanThread.MemHandle = MemHandle;
+								if (BackgroundThread == null || !BackgroundThread.IsAlive)
+								{
+									BackgroundThread = new Thread(new ThreadStart(analogInScanThread.CaptureBackgroundData));
+									BackgroundThread.Priority = System.Threading.ThreadPriority.Normal;
+								}
+								if(BackgroundThread.IsAlive == false)
+									BackgroundThread.Start();
 							}
 						}
 					}
@@ -735,7 +735,7 @@ namespace TalroRix.ElmeNo
 
 				// The restore happens on every path that reaches this line, whether or not the
 				// scan succeeded.
-				m_nCount = nSavedHandle;
+				m_nCount = nSavedCount;
 
 				m_nScanCount = m_nCount;
 				if ( m_errorInfo.Value != MccDaq.ErrorInfo.ErrorCode.NoErrors )

@@ -78,14 +78,14 @@ namespace TalroRix.ElmeNo
 			/// </summary>
 			private void ProcessBlock(int startIndex)
 			{
-				m.WaitOne();
+				mutex.WaitOne();
 				try
 				{
 					analogInScan.ProcessScanData(memHandle, startIndex, new ushort[analogInScan.m_nRunTotalCaptureCount]);
 				}
 				finally
 				{
-					m.ReleaseMutex();
+					mutex.ReleaseMutex();
 				}
 			}
 		}

@@ -30,11 +30,11 @@ namespace TalroRix.ElmeNo
 
         public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, Attribute[] attributes)
         {
-            PropertyDescriptorCollection propetyDescCollection = TypeDescriptor.GetProperties(value, attributes);
+            PropertyDescriptorCollection propertyDescCollection = TypeDescriptor.GetProperties(value, attributes);
 
-            int propetyDescCount = propetyDescCollection.Count;
+            int propertyDescCount = propertyDescCollection.Count;
             AinScanPropertyDescriptor[] PDArray = 
-                new AinScanPropertyDescriptor[propetyDescCount];
+                new AinScanPropertyDescriptor[propertyDescCount];
             // Listed names come first in this order. The rest follow alphabetically.
             String[] sortOrder = { "Board", "BoardName",
                                      "FirstChannel", "LastChannel", "CountPerChannel", "Range", "DataFormat",
@@ -47,10 +47,10 @@ namespace TalroRix.ElmeNo
             // Thresholds are always labeled in counts here, and the array from above is replaced.
             // Because this array is typed AIScanPDCounts[], storing any other descriptor type in
             // it throws ArrayTypeMismatchException.
-            PDArray = new AIScanPDCounts[propetyDescCollection.Count];
-            for (int i = 0; i < propetyDescCollection.Count; i++)
+            PDArray = new AIScanPDCounts[propertyDescCollection.Count];
+            for (int i = 0; i < propertyDescCollection.Count; i++)
             {
-                PDArray[i] = new AIScanPDCounts(propetyDescCollection[i]);
+                PDArray[i] = new AIScanPDCounts(propertyDescCollection[i]);
             }
             
             PropertyDescriptorCollection PDCReturn = new PropertyDescriptorCollection(PDArray);
@@ -80,12 +80,12 @@ namespace TalroRix.ElmeNo
     /// </summary>
     class AinScanPropertyDescriptor : PropertyDescriptor
     {
-        PropertyDescriptor propetyDesc;
+        PropertyDescriptor propertyDesc;
 
-        public AinScanPropertyDescriptor(PropertyDescriptor propetyDesc)
-            : base(propetyDesc)
+        public AinScanPropertyDescriptor(PropertyDescriptor propertyDesc)
+            : base(propertyDesc)
         {
-            this.propetyDesc = propetyDesc;
+            this.propertyDesc = propertyDesc;
         }
 
         public override bool IsReadOnly
@@ -93,8 +93,8 @@ namespace TalroRix.ElmeNo
             get
             {
                 // With no wrapped descriptor, the property reports itself as writable.
-                if (propetyDesc != null)
-                    return propetyDesc.IsReadOnly;
+                if (propertyDesc != null)
+                    return propertyDesc.IsReadOnly;
                 else
                     return false;
             }
@@ -104,7 +104,7 @@ namespace TalroRix.ElmeNo
         {
             get
             {
-                string s = propetyDesc.Name;
+                string s = propertyDesc.Name;
                 // Matched on the property name, so the rename holds even if the display name
                 // differs.
                 if (s == "Trigger")
@@ -113,7 +113,7 @@ namespace TalroRix.ElmeNo
                 }
                 else
                 {
-                    return propetyDesc.DisplayName;
+                    return propertyDesc.DisplayName;
                 }
                 
             }
@@ -122,31 +122,31 @@ namespace TalroRix.ElmeNo
 
         public override Type ComponentType
         {
-            get { return propetyDesc.ComponentType; }
+            get { return propertyDesc.ComponentType; }
         }
         public override Type PropertyType
         {
-            get { return propetyDesc.PropertyType; }
+            get { return propertyDesc.PropertyType; }
         }
         public override bool CanResetValue(object component)
         {
-            return propetyDesc.CanResetValue(component);
+            return propertyDesc.CanResetValue(component);
         }
         public override object GetValue(object component)
         {
-            return propetyDesc.GetValue(component);
+            return propertyDesc.GetValue(component);
         }
         public override void ResetValue(object component)
         {
-            propetyDesc.ResetValue(component);
+            propertyDesc.ResetValue(component);
         }
         public override void SetValue(object component, object value)
         {
-            propetyDesc.SetValue(component, value);
+            propertyDesc.SetValue(component, value);
         }
         public override bool ShouldSerializeValue(object component)
         {
-            return propetyDesc.ShouldSerializeValue(component);
+            return propertyDesc.ShouldSerializeValue(component);
         }
 
     }

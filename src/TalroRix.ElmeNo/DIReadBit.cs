@@ -76,17 +76,17 @@ namespace TalroRix.ElmeNo
                     // and offset 18, which falls in the 16–19 range and maps to the CL nibble of
                     // the second device.
                     int device = m_BitNumber / 24;
-                    int UDIO_Port = m_BitNumber - (device * 24);
+                    int deviceBit = m_BitNumber - (device * 24);
                
-                    if ((UDIO_Port >= 0) && (UDIO_Port <= 7))
+                    if ((deviceBit >= 0) && (deviceBit <= 7))
                     {
                         dpt = DigitalPortType.FirstPortA;
                     }
-                    else if ((UDIO_Port >= 8) && (UDIO_Port <= 15))
+                    else if ((deviceBit >= 8) && (deviceBit <= 15))
                     {
                         dpt = DigitalPortType.FirstPortB;
                     }
-                    else if ((UDIO_Port >= 16) && (UDIO_Port <= 19))
+                    else if ((deviceBit >= 16) && (deviceBit <= 19))
                     {
                         dpt = DigitalPortType.FirstPortCL;
                     }
@@ -190,9 +190,9 @@ namespace TalroRix.ElmeNo
                     m_status = m_errorInfo.Message;
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception ex)
             {
-                this.m_status = errorMessage.Message;
+                this.m_status = ex.Message;
             }
         }
 

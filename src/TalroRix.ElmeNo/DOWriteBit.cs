@@ -70,17 +70,17 @@ namespace TalroRix.ElmeNo
                     // For example, bit 9 gives device 0 and offset 9, which maps to FirstPortB.
                     // Bit 30 gives device 1 and offset 6, which maps to FirstPortA + 4.
                     int device = m_BitNumber / 24;
-                    int UDIO_Port = m_BitNumber - (device * 24);
+                    int deviceBit = m_BitNumber - (device * 24);
 
-                    if ((UDIO_Port >= 0) && (UDIO_Port <= 7))
+                    if ((deviceBit >= 0) && (deviceBit <= 7))
                     {
                         dpt = DigitalPortType.FirstPortA;
                     }
-                    else if ((UDIO_Port >= 8) && (UDIO_Port <= 15))
+                    else if ((deviceBit >= 8) && (deviceBit <= 15))
                     {
                         dpt = DigitalPortType.FirstPortB;
                     }
-                    else if ((UDIO_Port >= 16) && (UDIO_Port <= 19))
+                    else if ((deviceBit >= 16) && (deviceBit <= 19))
                     {
                         dpt = DigitalPortType.FirstPortCL;
                     }
@@ -170,8 +170,8 @@ namespace TalroRix.ElmeNo
 
                 // Any nonzero value writes High. A value that cannot be converted throws and is
                 // reported through m_status.
-                int m = Convert.ToInt32(m_BitValue);
-                if (m == 0)
+                int bitValue = Convert.ToInt32(m_BitValue);
+                if (bitValue == 0)
                 {
                     m_errorInfo = m_board.DBitOut(m_PortType, m_BitNumber, MccDaq.DigitalLogicState.Low);
                 }
@@ -185,9 +185,9 @@ namespace TalroRix.ElmeNo
                     m_status = m_errorInfo.Message;
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception ex)
             {
-                this.m_status = errorMessage.Message;
+                this.m_status = ex.Message;
             }
         }
         private class PortState

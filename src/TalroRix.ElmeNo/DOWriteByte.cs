@@ -140,9 +140,9 @@ namespace TalroRix.ElmeNo
                     m_status = m_errorInfo.Message;
                 }
             }
-            catch (Exception errorMessage)
+            catch (Exception ex)
             {
-                this.m_status = errorMessage.Message;
+                this.m_status = ex.Message;
             }
         }
         private class PortState

@@ -25,24 +25,24 @@ namespace TalroRix.ElmeNo
     [TypeConverter(typeof(DataFormatConverter))]
     public class DataFormatX
     {
-        private Format dataFormatX;
+        private Format format;
         private Scaling scaling;
         private string units;
 
         public DataFormatX()
         {
-            dataFormatX = Format.Counts;
+            format = Format.Counts;
             scaling = new Scaling(1, 0);
             units = "Counts";
         }
 
         public DataFormatX(Format dataFormat, Scaling scaling, string units)
         {
-            this.dataFormatX = dataFormat;
+            this.format = dataFormat;
             this.scaling = scaling;
             // Scaling is enabled only for UseScaling. The constructor and the Format setter both
             // keep this in step.
-            this.scaling.Enabled = dataFormatX == Format.UseScaling ? true : false;
+            this.scaling.Enabled = format == Format.UseScaling ? true : false;
             this.units = units;
         }
 
@@ -54,14 +54,14 @@ namespace TalroRix.ElmeNo
         {
             get
             {
-                return dataFormatX;
+                return format;
             }
             set
             {
-                dataFormatX = value;
+                format = value;
                 // Changes the flag on the Scaling instance held at this moment, which any other
                 // holder of that instance also sees.
-                scaling.Enabled = dataFormatX == Format.UseScaling ? true : false;
+                scaling.Enabled = format == Format.UseScaling ? true : false;
             }
         }
 
