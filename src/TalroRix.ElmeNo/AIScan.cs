@@ -542,8 +542,8 @@ namespace TalroRix.ElmeNo
 			m_nOptions |= ((m_trigger.Enabled) ? ScanOptions.ExtTrigger : ScanOptions.Default );
 			m_nOptions |= ((m_convertData == OptionState.Enabled) ? ScanOptions.ConvertData : ScanOptions.Default );
 
-			// Any nonzero OptionState counts as enabled for post-calibration.
-			m_bPostCalibrate = ((int) m_softwareCal == 0) ? false : true ;
+			// Any OptionState other than Disabled turns post-calibration on.
+			m_bPostCalibrate = m_softwareCal != OptionState.Disabled;
 
 			// on-board calibration is turned off; the data is calibrated afterwards when enabled
 			m_nOptions |= ScanOptions.NoCalibrateData;
@@ -564,7 +564,6 @@ namespace TalroRix.ElmeNo
 
 		protected override void RunDaqBlock()
 		{
-			MccDaq.Range R;
 			int nSavedCount;
 			int MemHandle;
 			ushort[] captureValues;
@@ -608,7 +607,6 @@ namespace TalroRix.ElmeNo
 				m_nRunCaptureCount	= m_nCaptureCount;
 				m_nRunTotalCaptureCount	= m_nTotalCaptureCount;
 				m_nRunRange			= m_nRange;
-				R					= m_nRunRange;
 
 				m_errorInfo = new ErrorInfo(0);
 
@@ -617,14 +615,14 @@ namespace TalroRix.ElmeNo
 				{
 					// The thresholds are truncated to short for SetTrigger. This relies on the
 					// ceiling already applied in the setters.
-					m_errorInfo = m_nRunBoard.SetTrigger( (TriggerType)m_trigger.Type, (short)m_trigger.LowThreshold, (short)m_trigger.HighThreshold );
+					m_errorInfo = m_nRunBoard.SetTrigger( m_trigger.Type, (short)m_trigger.LowThreshold, (short)m_trigger.HighThreshold );
 				}
 
 				if( m_errorInfo.Value == MccDaq.ErrorInfo.ErrorCode.NoErrors )
 				{
 					// initiate the scan operation
 					m_errorInfo = m_nRunBoard.AInScan(m_nRunLoChan, m_nRunHiChan,
-						m_nRunTotalCount, ref m_nActualRate, R, MemHandle, m_nOptions );
+						m_nRunTotalCount, ref m_nActualRate, m_nRunRange, MemHandle, m_nOptions );
 
 					// if this device cannot convert the data during the transfer, convert it afterwards
 					if( m_errorInfo.Value == ErrorInfo.ErrorCode.ConvertDma )
@@ -635,7 +633,7 @@ namespace TalroRix.ElmeNo
 						m_bPostConvertData = true;
 						// try again
 						m_errorInfo = m_nRunBoard.AInScan(m_nRunLoChan, m_nRunHiChan,
-							m_nRunTotalCount, ref m_nActualRate, R, MemHandle, options );
+							m_nRunTotalCount, ref m_nActualRate, m_nRunRange, MemHandle, options );
 					}
 					// if this device does not accept the calibration option, try again without it
 					else if( m_errorInfo.Value == ErrorInfo.ErrorCode.BadOption )
@@ -645,7 +643,7 @@ namespace TalroRix.ElmeNo
 						MccDaq.ScanOptions options = m_nOptions &
 							~ScanOptions.NoCalibrateData;
 						m_errorInfo = m_nRunBoard.AInScan(m_nRunLoChan, m_nRunHiChan,
-							m_nRunTotalCount, ref m_nActualRate, R, MemHandle, options );
+							m_nRunTotalCount, ref m_nActualRate, m_nRunRange, MemHandle, options );
 					}
 
 					if( m_errorInfo.Value == MccDaq.ErrorInfo.ErrorCode.NoErrors )
@@ -798,7 +796,7 @@ namespace TalroRix.ElmeNo
 				m_nRunBoard.ACalibrateData(m_nRunTotalCaptureCount, m_nRunRange, ref captureValues[0]);
 			}
 			// point to the un formatted data
-			objArray = (object) captureValues;
+			objArray = captureValues;
 
 			// setup element type for output array
 			Type DestType = typeof(Int32);
@@ -808,7 +806,7 @@ namespace TalroRix.ElmeNo
 				{
   					DestType = typeof(System.Single);
 					FormatData( captureValues, out floatArray );
-					objArray = (object) floatArray;
+					objArray = floatArray;
 				}
 
 			// A background result has m_nRunCaptureCount columns, not the full run count.

@@ -118,7 +118,7 @@ namespace TalroRix.ElmeNo
                         }
                         else if (devtype > ((int)MccDaq.DigitalPortType.AuxPort))
                         {
-                            currentPort = ((int)devtype - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
+                            currentPort = (devtype - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
 
                             // Only output-configured (mask 1) siblings on the same device are
                             // saved. CL keeps the low nibble, and CH is shifted down by four so
@@ -138,7 +138,7 @@ namespace TalroRix.ElmeNo
                                     {
                                         cur >>= 4;
                                     }
-                                    portStates.Add(new PortState((MccDaq.DigitalPortType)Enum.Parse(typeof(MccDaq.DigitalPortType), ((int)devtype).ToString()), (ushort)(cur)));
+                                    portStates.Add(new PortState((MccDaq.DigitalPortType)devtype, (ushort)cur));
                                 }
                             }
                         }

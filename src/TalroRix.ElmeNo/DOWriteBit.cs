@@ -111,7 +111,7 @@ namespace TalroRix.ElmeNo
                         }
                         else if (devType > ((int)MccDaq.DigitalPortType.AuxPort))
                         {
-                            currentPort = ((int)devType - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
+                            currentPort = (devType - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
 
                             if (currentPort == devPort)
                             {
@@ -130,7 +130,7 @@ namespace TalroRix.ElmeNo
                                     {
                                         cur >>= 4;
                                     }
-                                    portStates.Add(new PortState((MccDaq.DigitalPortType)Enum.Parse(typeof(MccDaq.DigitalPortType), ((int)devType).ToString()), (ushort)(cur)));
+                                    portStates.Add(new PortState((MccDaq.DigitalPortType)devType, (ushort)cur));
                                 }
                             }
                         }

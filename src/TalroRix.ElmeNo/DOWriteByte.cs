@@ -75,7 +75,7 @@ namespace TalroRix.ElmeNo
                         }
                         else if (devtype > ((int)MccDaq.DigitalPortType.AuxPort))
                         {
-                            currentPort = ((int)devtype - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
+                            currentPort = (devtype - (int)MccDaq.PrimaryDigitalPortType.FirstPortA) / 4 + 1;
 
                             if (currentPort == devPort)
                             {
@@ -94,7 +94,7 @@ namespace TalroRix.ElmeNo
                                     {
                                         cur >>= 4;
                                     }
-                                    portStates.Add(new PortState((MccDaq.DigitalPortType)Enum.Parse(typeof(MccDaq.DigitalPortType), ((int)devtype).ToString()), (ushort)(cur)));
+                                    portStates.Add(new PortState((MccDaq.DigitalPortType)devtype, (ushort)cur));
                                 }
                             }
                         }

@@ -42,7 +42,7 @@ namespace TalroRix.ElmeNo
             this.scaling = scaling;
             // Scaling is enabled only for UseScaling. The constructor and the Format setter both
             // keep this in step.
-            this.scaling.Enabled = format == Format.UseScaling ? true : false;
+            this.scaling.Enabled = format == Format.UseScaling;
             this.units = units;
         }
 
@@ -61,7 +61,7 @@ namespace TalroRix.ElmeNo
                 format = value;
                 // Changes the flag on the Scaling instance held at this moment, which any other
                 // holder of that instance also sees.
-                scaling.Enabled = format == Format.UseScaling ? true : false;
+                scaling.Enabled = format == Format.UseScaling;
             }
         }
 

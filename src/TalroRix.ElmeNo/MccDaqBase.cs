@@ -82,7 +82,6 @@ namespace TalroRix.ElmeNo{
 
         protected float GetTrigCounts(Range range, float EngUnits){
             float levelCounts;
-            ushort couts1;
             ushort counts2 =0;
             float EngUnitsPerBit1 = 0;
             float EngUnitsPerBit2;
@@ -90,33 +89,31 @@ namespace TalroRix.ElmeNo{
 
             // A count of zero converts to the bottom of the range, so a negative result marks a
             // bipolar range.
-            m_board.ToEngUnits(range,Convert.ToUInt16(counts2),out EngUnitsPerBit1);
+            m_board.ToEngUnits(range,counts2,out EngUnitsPerBit1);
             if(EngUnitsPerBit1 < 0){
                 // This is for the bi-polar analog inputs
                 counts2 = 4095;
-                m_board.ToEngUnits(range,Convert.ToUInt16(counts2), out EngUnitsPerBit1);
+                m_board.ToEngUnits(range,counts2, out EngUnitsPerBit1);
                 // Still negative at 4095 means 12 bits do not reach full scale, so the board is
                 // treated as 16-bit.
                 if (EngUnitsPerBit1 < 0){
                     counts2 = 65535;
-                    couts1 = 65535;
-                    m_board.ToEngUnits(range,Convert.ToUInt16(couts1), out EngUnitsPerBit1);
+                    m_board.ToEngUnits(range,counts2, out EngUnitsPerBit1);
                 }
                 // Maps -FS..+FS linearly onto 0..counts2. For example, on a ±10 V 12-bit range, 5
                 // V gives 2047.5 * 1.5 = 3071.25 counts.
-                levelCounts = (float)((counts2/2f) * (1f + (EngUnits/EngUnitsPerBit1)));
+                levelCounts = (counts2/2f) * (1f + (EngUnits/EngUnitsPerBit1));
             }
             else{
                 // This is for the uni-polar analog inputs
                 counts2 = 4095;
-                m_board.ToEngUnits(range,Convert.ToUInt16(counts2), out EngUnitsPerBit1);
+                m_board.ToEngUnits(range,counts2, out EngUnitsPerBit1);
                 m_board.ToEngUnits(range,Convert.ToUInt16(counts2+4096),out EngUnitsPerBit2);
                 // If count 8191 reads at least twice count 4095, the scale continues past 12 bits,
                 // so full scale is taken at 65535.
-                if(EngUnitsPerBit2 >= (float)(2 * EngUnitsPerBit1)){
+                if(EngUnitsPerBit2 >= 2 * EngUnitsPerBit1){
 		            counts2 = 65535;
-		            couts1 = 65535;
-		            m_board.ToEngUnits(range,Convert.ToUInt16(couts1), out EngUnitsPerBit1);
+		            m_board.ToEngUnits(range,counts2, out EngUnitsPerBit1);
                 }
                 // For example, on a 0–10 V 12-bit range, 2.5 V gives 4095 * 2.5 / 10 = 1023.75
                 // counts.

@@ -130,7 +130,7 @@ namespace TalroRix.NumericConverter
 					{
 						try
 						{
-							m_internalValue = (long)ParseValue(value.ToString());
+							m_internalValue = ParseValue(value.ToString());
 							// Assigned only after a successful parse, so a bad scalar leaves the
 							// previous input in place.
 							m_hexValue = value;
