@@ -112,7 +112,7 @@ namespace TalroRix.ElmeNo
 			try
 			{
 				// AIn always returns a raw count, whatever DataFormat is set. The conversion to
-				// volts is a separate call so that the Raw format can skip it.
+				// volts is a separate call so that the Counts format can skip it.
 				m_errorInfo = m_board.AIn( m_Channel, m_Range, out value );
 				if ( m_errorInfo.Value == ErrorInfo.ErrorCode.NoErrors )
 				{

@@ -254,7 +254,7 @@ namespace TalroRix.ElmeNo
 		// ==========================================================================
 		/// <summary>
 		/// Gets or sets the data format that will be applied to the scan data.
-		/// (Raw or Volts).  The default is Volts.
+		/// (Counts or EngineeringUnits).  The default is EngineeringUnits.
 		/// </summary>
 
 		[Category("Board Info")]

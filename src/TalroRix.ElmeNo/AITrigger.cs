@@ -20,7 +20,7 @@ namespace TalroRix.ElmeNo
 		private MccDaq.Range m_Range = 0;
 		private MccDaq.SoftwareTriggerType m_TriggerType = 0;
 		/// <summary>
-		/// The default of 2.5 pairs with the default Volts format. Switching to Counts rounds it up
+		/// The default of 2.5 pairs with the default EngineeringUnits format. Switching to Counts rounds it up
 		/// to 3.
 		/// </summary>
 		private decimal m_TriggerValue = new decimal(2.5);
@@ -149,7 +149,7 @@ namespace TalroRix.ElmeNo
             {
                 m_DataFormat = value;
                 // Reassigning through the setter applies the Counts rounding when the format
-                // changes. Going back to Volts keeps the rounded value, so 2.5 stays 3.
+                // changes. Going back to EngineeringUnits keeps the rounded value, so 2.5 stays 3.
                 TriggerValue = m_TriggerValue;
             }
         }
